@@ -1,6 +1,8 @@
 // Stand-in for the Kactus app server, the host program of IKNmNcclaWCF, which can't be had here.
 // It hosts the contract with Mono's ServiceHost over net.tcp, one instance per session, and answers
 // each call from what it was sent. Start: mono KNmNcclaWCF.exe [port] [service]
+// Mono's listener drops a connection that arrives while it is still closing the previous session,
+// so a client that opens sessions one after another waits a moment between them.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Xunit;
 
 namespace KNmNcclaBD.Tests
@@ -15,6 +16,8 @@ namespace KNmNcclaBD.Tests
 
         private KNmNccla Conectar(bool iniciarSesion = true)
         {
+            // El servidor de stubs/ pierde la conexión que llega mientras cierra la sesión anterior.
+            Thread.Sleep(200);
             KNmNccla kactus = new KNmNccla();
             kactus.Set_Appserver("127.0.0.1:" + servidor.Puerto, "KNmNcclaWCF");
             Object datos;
