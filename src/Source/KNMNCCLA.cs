@@ -88,10 +88,7 @@ namespace KNmNcclaBD
             }
             catch (System.TimeoutException e)
             {
-                InicializaServer();
-                sal = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (sal == null) return System.DBNull.Value;
-                else return sal;
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -513,11 +510,7 @@ namespace KNmNcclaBD
             }
             catch (System.TimeoutException e)
             {
-                InicializaServer();
-                p = (Object[])pDataIN;
-                int i = com.EjecutarSQL(p, out sal, out pStError);
-                pDataOUT = sal;
-                return i;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using Xunit;
 
@@ -27,6 +29,22 @@ namespace KNmNcclaBD.Tests
                 Assert.Equal(0, kactus.ProgramLogin(new Object[] { "juan", "secreto" }, out datos, out error));
             }
             return kactus;
+        }
+
+        // Con el servidor detenido, la llamada enviada agota el tiempo de espera del canal.
+        private void AgotarTiempo(KNmNccla kactus, Action llamada)
+        {
+            IContextChannel canal = (IContextChannel)typeof(KNmNccla).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kactus);
+            canal.OperationTimeout = TimeSpan.FromSeconds(1);
+            servidor.Pausar(true);
+            try
+            {
+                Assert.Throws<COMException>(llamada);
+            }
+            finally
+            {
+                servidor.Pausar(false);
+            }
         }
 
         [Fact]
@@ -65,6 +83,9 @@ namespace KNmNcclaBD.Tests
             Assert.Equal("fila", kactus.AS_RowRequest("Empleados", "fila", 0, ref owner));
             kactus.AS_Execute("Empleados", "SELECT 1", ref parametros, ref owner);
             Assert.Equal("SELECT 1", parametros);
+
+            // Agotado el tiempo, el servidor pudo haber aplicado los cambios: no se reenvían.
+            AgotarTiempo(kactus, () => kactus.AS_ApplyUpdates("Empleados", "3;Eva", -1, out errores, ref owner));
         }
 
         [Fact]
@@ -95,6 +116,7 @@ namespace KNmNcclaBD.Tests
             Assert.Equal(new Object[] { "SELECT 1" }, (Object[])sal);
             Assert.Equal(1, kactus.EjecutarSQL(new Object[] { "" }, out sal, out error));
             Assert.Equal("Sentencia vacía", error);
+            AgotarTiempo(kactus, () => kactus.EjecutarSQL(new Object[] { "UPDATE Empleados" }, out sal, out error));
         }
 
         [Fact]

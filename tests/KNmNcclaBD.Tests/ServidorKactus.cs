@@ -44,6 +44,12 @@ namespace KNmNcclaBD.Tests
             Iniciar();
         }
 
+        // Detiene o reanuda el proceso, como un servidor que tarda en responder.
+        public void Pausar(bool pausado)
+        {
+            Process.Start("kill", (pausado ? "-STOP " : "-CONT ") + proceso.Id).WaitForExit();
+        }
+
         public void Dispose()
         {
             proceso.Kill();
