@@ -13,7 +13,7 @@ namespace KNmNcclaBD
     [ComVisibleAttribute(true)]
     public interface IKNmNccla
     {
-        void Set_Appserver(String valueA, String valueB);
+        void Set_Appserver(String pStServidor, String pStServicio);
         int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError);
         int Generic(Object pDataIN, out Object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -33,8 +33,8 @@ namespace KNmNcclaBD
         private Object g_data_out;
         private String g_Txterror;
 
-        private String g_valueA;
-        private String g_valueB;
+        private String g_Servidor;
+        private String g_Servicio;
 
         private String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
@@ -44,7 +44,7 @@ namespace KNmNcclaBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Servicio);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -54,12 +54,12 @@ namespace KNmNcclaBD
 
         #region IKNmNccla Members
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String pStServidor, String pStServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Servidor = pStServidor;
+            g_Servicio = pStServicio;
 
-            com = new ServiceWrapper<IKNmNcclaWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmNcclaWCF>(pStServidor, pStServicio).Channel;
         }
 
         #endregion
