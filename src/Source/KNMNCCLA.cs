@@ -292,9 +292,8 @@ namespace KNmNcclaBD
             try
             {
                 g_data_in = p_data_in;
-                Object[] p = (Object[])p_data_in;
                 Object[] sal;
-                Int32 salida = com.ProgramLogin(p, out sal, out p_txtError);
+                Int32 salida = com.ProgramLogin((Object[])p_data_in, out sal, out p_txtError);
                 p_data_out = sal;
                 return salida;
             }
@@ -409,10 +408,9 @@ namespace KNmNcclaBD
         {
             try
             {
-                Object[] p = (Object[])pArrPrograma;
                 Object[] sal;
 
-                com.BuscarPathProgramaArreglo(p, pStParams, pStTipUsua, pStCodUsua, out sal);
+                com.BuscarPathProgramaArreglo((Object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out sal);
                 pDataOUT = sal;
             }
             catch (FaultException e)
@@ -437,9 +435,7 @@ namespace KNmNcclaBD
         {
             try
             {
-                Object[] p = (Object[])pDataIN;
-                Int32 salida = com.GenerarRMT(p);
-                return salida;
+                return com.GenerarRMT((Object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -463,8 +459,7 @@ namespace KNmNcclaBD
         {
             try
             {
-                Object[] p = (Object[])pDataIN;
-                com.AsignaEmpresa(p);
+                com.AsignaEmpresa((Object[])pDataIN);
             }
             catch (FaultException e)
             {
